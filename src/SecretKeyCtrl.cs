@@ -1,0 +1,47 @@
+using ApplicationManager;
+using IdServer;
+using IdServer.Model;
+using System.Net.Mail;
+using System.Runtime.Remoting;
+using System.Security.Cryptography.X509Certificates;
+using System.Web.Routing;
+using System.Web.UI;
+
+namespace IdServer
+{
+    public class SecretKeyCtrl
+    {
+        public static string generateOtpSecret()
+        {
+            byte[] secretKeyBytes = new byte[20];
+            using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
+            {
+                rng.GetBytes(secretKeyBytes);
+            }
+
+            return Base32Encoding.ToString(secretKeyBytes);
+        }
+
+        public SecretKey get(string _username)
+        {
+            SecretKeyMgr secretKeyMrg = new SecretKeyMgr();
+            return secretKeyMrg.get(_username);
+        }
+
+        public void generateSecretKey(string _username)
+        {
+            SecretKeyMgr secretKeyMrg = new SecretKeyMgr();
+            SecretKey secret = secretKeyMrg.get(_username);
+
+            if (secret == null)
+            {
+                secret = new SecretKey()
+                {
+                    username = _username,
+                    secretKey = generateOtpSecret()
+                };
+                secretKeyMrg.set(secret);
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace IdServer
+{
+  public enum VerificationDevice { Email=1, SMS=2 };
+}
