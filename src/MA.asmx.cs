@@ -1,4 +1,3 @@
-using AccountCtrl;
 using ApplicationManager;
 using SyreNia.Authorization.Utilities;
 using IdServer.Ctrl;
@@ -9,9 +8,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.Services;
-using IdServer.Ctrl.MobileApp;
-using SharedClasses.Business.JavaScriptObjectNotation;
 using System.Web.Services.Protocols;
+using JWTMiddleWare = ApplicationManager.JWTMiddleWare;
 
 namespace IdServer
 {
@@ -370,6 +368,7 @@ namespace IdServer
                 headers = HttpManager.basicAuth();
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 var identifier = WebManager.deserialize<Identifier>();
+                ctrl.delete(identifier);
                 HttpManager.returnObject("1");
             }
             catch (Exception ex)
@@ -558,7 +557,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var ctrl = WebManager.createController<AccountCtrl.AccountCtrl>(headers);
+                var ctrl = WebManager.createController<AccountCtrl>(headers);
                 var result = ctrl.get(_accountName);
                 HttpManager.returnGet(result);
             }
@@ -575,7 +574,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var ctrl = new AccountCtrl.AccountCtrl();
+                var ctrl = new AccountCtrl();
                 List<Account> result = ctrl.adminQry();
                 HttpManager.returnList(result.ToList<object>(), result.Count());
             }
@@ -592,7 +591,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var ctrl = WebManager.createController<AccountCtrl.AccountCtrl>(headers);
+                var ctrl = WebManager.createController<AccountCtrl>(headers);
                 var account = WebManager.deserialize<Account>();
                 ctrl.delete(account);
                 HttpManager.returnGet(account);
@@ -610,7 +609,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var ctrl = WebManager.createController<AccountCtrl.AccountCtrl>(headers);
+                var ctrl = WebManager.createController<AccountCtrl>(headers);
                 Account account = WebManager.deserialize<Account>();
                 ctrl.set2(account);
                 HttpManager.returnGet(account);

@@ -142,8 +142,8 @@ namespace IdServer.Ctrl
     public JWT signIn2(int _accountId, string _email, string _password, int _userId)
     {
       // verify account
-      AccountMgr accountMgr = new AccountMgr();
-      Account account = accountMgr.get(_accountId);
+      AccountCtrl accountCtrl = new AccountCtrl();
+      Account account = accountCtrl.get2(_accountId);
       ErrorCtrl.assert(sessionInfo, (account != null), (int)ErrorId.INVALID_SESSION_ACCOUNT_ID);
 
       // verify username and password
