@@ -104,7 +104,7 @@ namespace IdServer.Tests
         // the messages the mail stand-in has received
         public string[] Mail()
         {
-            return Directory.GetFiles(Path.Combine(Run, "mail"), "*.eml").OrderBy(x => x).Select(File.ReadAllText).ToArray();
+            return Directory.GetFiles(Path.Combine(Run, "mail"), "*.eml").OrderBy(x => int.Parse(Path.GetFileNameWithoutExtension(x))).Select(File.ReadAllText).ToArray();
         }
 
         // sets an appSetting in the Web.config the service runs with, and waits until the service has reloaded it
