@@ -24,8 +24,13 @@ sed "s/key=\"smtp_port\" value=\"[0-9]*\"/key=\"smtp_port\" value=\"$smtp\"/" "$
 [ -f IdServer.db ] || sqlite3 IdServer.db < "$root/src/App_Data/schema.sql"
 mkdir -p mail tmp
 
-openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -keyout key.pem -out cert.pem 2>/dev/null
-cert-sync --quiet --user cert.pem
+# the mail stand-in's certificate, one for every run: cert-sync --user leaves Mono trusting only the one it is given
+certs=$HOME/.config/idserver-smtp
+if [ ! -f "$certs/cert.pem" ]; then
+  mkdir -p "$certs"
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -keyout "$certs/key.pem" -out "$certs/cert.pem" 2>/dev/null
+fi
+cert-sync --quiet --user "$certs/cert.pem"
 
 cat > nginx.conf <<CONF
 daemon off;
@@ -51,7 +56,7 @@ CONF
 
 trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
 trap exit INT TERM
-/usr/bin/python3 "$root/stubs/smtp_server.py" Web.config mail cert.pem key.pem > smtp.log 2>&1 &
+/usr/bin/python3 "$root/stubs/smtp_server.py" Web.config mail "$certs/cert.pem" "$certs/key.pem" > smtp.log 2>&1 &
 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$run" /socket=tcp:127.0.0.1:$fcgi > fastcgi.log 2>&1 &
 nginx -c "$run/nginx.conf" -p "$run" &
 echo "IdServer: http://127.0.0.1:$port/MA.asmx (data and logs in $run)"

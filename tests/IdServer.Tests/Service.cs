@@ -113,7 +113,8 @@ namespace IdServer.Tests
             string path = Path.Combine(Run, "Web.config");
             var config = System.Xml.Linq.XDocument.Load(path);
             config.Descendants("add").First(x => (string)x.Attribute("key") == key).SetAttributeValue("value", value);
-            config.Save(path);
+            config.Save(path + ".new");
+            File.Replace(path + ".new", path, null); // one rename, as the service's watcher expects
             for (var waited = Stopwatch.StartNew(); !reloaded(); Thread.Sleep(500))
             {
                 Assert.True(waited.Elapsed.TotalSeconds < 60, "the service did not reload Web.config");
