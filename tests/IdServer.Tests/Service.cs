@@ -115,6 +115,7 @@ namespace IdServer.Tests
             config.Descendants("add").First(x => (string)x.Attribute("key") == key).SetAttributeValue("value", value);
             config.Save(path + ".new");
             File.Replace(path + ".new", path, null); // one rename, as the service's watcher expects
+            Thread.Sleep(3000); // a request that comes while Mono unloads the application can hang
             for (var waited = Stopwatch.StartNew(); !reloaded(); Thread.Sleep(500))
             {
                 Assert.True(waited.Elapsed.TotalSeconds < 60, "the service did not reload Web.config");
