@@ -17,16 +17,16 @@ namespace ApplicationManager
 
         public int accountId;
         public int userId;
-        public int languageId = DEFAULT_LANGUAGE_ID;
+        public int languageId;
 
         public WebHeaders()
         {
             var headers = HttpContext.Current.Request.Headers;
             int.TryParse(headers["accountId"], out accountId);
             int.TryParse(headers["userId"], out userId);
-            if (headers["languageId"] != null)
+            if (!int.TryParse(headers["languageId"], out languageId))
             {
-                languageId = int.Parse(headers["languageId"]);
+                languageId = DEFAULT_LANGUAGE_ID;
             }
         }
 

@@ -59,6 +59,12 @@ namespace StoreManager
             return value is DBNull ? null : value;
         }
 
+        private V? value<V>(string _name, Func<object, V> _convert) where V : struct
+        {
+            object value = this.value(_name);
+            return value == null ? (V?)null : _convert(value);
+        }
+
         public string String(string _name)
         {
             return value(_name)?.ToString();
@@ -66,26 +72,22 @@ namespace StoreManager
 
         public int? Integer(string _name)
         {
-            object value = this.value(_name);
-            return value == null ? (int?)null : Convert.ToInt32(value);
+            return value(_name, Convert.ToInt32);
         }
 
         public short? Short(string _name)
         {
-            object value = this.value(_name);
-            return value == null ? (short?)null : Convert.ToInt16(value);
+            return value(_name, Convert.ToInt16);
         }
 
         public bool? Bool(string _name)
         {
-            object value = this.value(_name);
-            return value == null ? (bool?)null : Convert.ToBoolean(value);
+            return value(_name, Convert.ToBoolean);
         }
 
         public DateTime? Date(string _name)
         {
-            object value = this.value(_name);
-            return value == null ? (DateTime?)null : Convert.ToDateTime(value);
+            return value(_name, Convert.ToDateTime);
         }
     }
 }
