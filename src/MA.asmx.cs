@@ -211,7 +211,7 @@ namespace IdServer
         #endregion
 
         #region identifier
-        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = true)]
+        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = false)]
         public void signIn4(
             string _email,
             string _password,
@@ -222,6 +222,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
+                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn4(
                     _email,
@@ -236,7 +237,7 @@ namespace IdServer
             }
         }
 
-        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = true)]
+        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = false)]
         public void signIn3(
             int _accountId,
             int _userId,
@@ -248,6 +249,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
+                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn3(
                     _accountId,
@@ -263,7 +265,7 @@ namespace IdServer
             }
         }
 
-        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = true)]
+        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = false)]
         public void signIn2(
             int _accountId,
             string _email,
@@ -275,6 +277,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
+                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn2(
                     _accountId,
@@ -312,7 +315,7 @@ namespace IdServer
             }
         }
 
-        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = true)]
+        [WebMethod, System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = false)]
         public void fullCheck(
             string _email,
             string _password
@@ -322,6 +325,7 @@ namespace IdServer
             try
             {
                 headers = new WebHeaders();
+                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
                 if (WebManager.extractSessionInfo(headers))
                 {
                     var ctrl = WebManager.createController<IdentifierCtrl>(headers);

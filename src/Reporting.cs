@@ -56,10 +56,10 @@ namespace IdServer
                 
                 if (summary == null)
                 {
-                    Account account = accounts.First(x => x.accountId == log.accountId);
+                    Account account = accounts.FirstOrDefault(x => x.accountId == log.accountId);
                     summary = new SignInUserSummary() {
                         accountId = log.accountId,
-                        accountName = account.accountName,
+                        accountName = account?.accountName,
                         count = 1,
                         userName = log.userName
                     };
@@ -111,13 +111,13 @@ namespace IdServer
                     {
                         accountId = log.accountId,
                         accountName = log.accountName,
-                        count = 1
+                        count = log.count
                     };
                     summaries.Add(summary);
                 }
                 else
                 {
-                    summary.count++;
+                    summary.count += log.count;
                 }
             }
             DataStructure.Sort.quickSort<SignInAccountSummary>(summaries, DataStructure.Compare.greater, countCompare);

@@ -41,6 +41,8 @@ namespace IdServer
                 bitsLeft -= 5;
                 result[result_idx++] = Base32Chars[index];
             }
+            while (result_idx < outputLength)
+                result[result_idx++] = '=';
             return new string(result);
         }
 
@@ -49,7 +51,7 @@ namespace IdServer
             if (string.IsNullOrEmpty(base32String))
                 return new byte[0];
 
-            int outputLength = base32String.Length * 5 / 8;
+            int outputLength = base32String.TrimEnd('=').Length * 5 / 8;
             byte[] result = new byte[outputLength];
             int bitBuffer = 0;
             int bitBufferLength = 0;

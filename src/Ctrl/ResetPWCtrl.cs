@@ -32,6 +32,7 @@ namespace IdServer.Ctrl
         identifier.passwordExpiresAt = System.DateTime.Now.AddDays(identifier.passwordExpiryDays.Value);
       }
 
+      resetCodeMgr.delete(resetCode);
       return identifierMgr.set(identifier);
     }
   }

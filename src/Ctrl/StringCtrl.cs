@@ -15,6 +15,10 @@ namespace IdServer.Ctrl
       var xmlDir = ConfigurationManager.AppSettings["xml-folder"] + "\\" + ConfigurationManager.AppSettings["strings-xml-file"];
       var strings = XMLStore.xmlToList(xmlDir, _sessionInfo.languageId);
       var str = strings.FirstOrDefault(x => x.key == _stringId);
+      if (str.value == null)
+      {
+        str = XMLStore.xmlToList(xmlDir, WebHeaders.DEFAULT_LANGUAGE_ID).FirstOrDefault(x => x.key == _stringId);
+      }
       return str.value;
     }
   }

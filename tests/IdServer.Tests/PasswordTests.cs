@@ -16,7 +16,7 @@ namespace IdServer.Tests
 
         private int SignIn(string username, string password)
         {
-            return service.Call("signIn3?_accountId=451&_userId=1&_email=" + username + "&_password=" + password).Status;
+            return service.Call("signIn3", new { _accountId = 451, _userId = 1, _email = username, _password = password }).Status;
         }
 
         [Fact]
@@ -55,6 +55,7 @@ namespace IdServer.Tests
             Assert.Equal("Invalid reset code", service.Error("resetPW", new { username = "reset@x", code = int.Parse(code) % 999 + 1, password = "new" }));
             Assert.Equal("1", (string)service.Ok("resetPW", new { username = "reset@x", code = int.Parse(code), password = "new" }));
             Assert.Equal(200, SignIn("reset@x", "new"));
+            Assert.Equal("Invalid reset code", service.Error("resetPW", new { username = "reset@x", code = int.Parse(code), password = "again" }));
             Assert.Equal("The username does not exist", service.Error("generateCode", new { username = "nobody@x" }));
         }
 
@@ -88,6 +89,10 @@ namespace IdServer.Tests
             Assert.Contains("X-Rcpt-To: mail@x", mail[mailed]);
             Assert.Contains("Subject: Your password reset code", mail[mailed]);
             Assert.Contains("Your password reset code is " + code + ".", mail[mailed]);
+
+            // a language without mail texts gets those of the default language
+            Assert.Equal(200, service.Call("mailCode", new { username = "mail@x", code }, accountId: "451", languageId: "2").Status);
+            Assert.Contains("Your password reset code is " + code + ".", service.Mail()[mailed + 1]);
         }
     }
 }

@@ -45,13 +45,17 @@ namespace IdServer.Tests
             }
         }
 
-        public (int Status, JToken Json) Call(string method, object body = null, string authorization = null, string accountId = null)
+        public (int Status, JToken Json) Call(string method, object body = null, string authorization = null, string accountId = null, string languageId = null)
         {
             var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, "http://127.0.0.1:" + Port + "/MA.asmx/" + method);
             request.Headers.TryAddWithoutValidation("Authorization", authorization ?? Basic);
             if (accountId != null)
             {
                 request.Headers.Add("accountId", accountId);
+            }
+            if (languageId != null)
+            {
+                request.Headers.Add("languageId", languageId);
             }
             if (body != null)
             {

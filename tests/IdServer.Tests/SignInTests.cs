@@ -29,7 +29,7 @@ namespace IdServer.Tests
         public void SignIn3IssuesTokensWithTheAccountsClaimsAndLogsTheSignIn()
         {
             string tokens = service.Sql("SELECT count(*) FROM Token WHERE bl = 0;");
-            var jwt = service.Ok("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw");
+            var jwt = service.Ok("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" });
 
             var claims = Claims((string)jwt["accessToken"]);
             Assert.Equal(new[] { "401", "7", "4", "5", "true" },
@@ -46,39 +46,39 @@ namespace IdServer.Tests
         {
             service.Sql("INSERT INTO Identifier (userName, password, passwordExpiresAt) VALUES ('sign-expired@x', 'pw', '2020-01-01 00:00:00');");
 
-            Assert.True((bool)service.Ok("signIn3?_accountId=401&_userId=8&_email=sign-expired@x&_password=pw")["forcePasswordReset"]);
+            Assert.True((bool)service.Ok("signIn3", new { _accountId = 401, _userId = 8, _email = "sign-expired@x", _password = "pw" })["forcePasswordReset"]);
             Assert.Equal("1", service.Sql("SELECT forcePasswordReset FROM Identifier WHERE userName = 'sign-expired@x';"));
         }
 
         [Fact]
         public void SignIn3AnswersTheMessageOfEachFailedCheck()
         {
-            Assert.Equal("Invalid session account id", service.Error("signIn3?_accountId=499&_userId=7&_email=sign@x&_password=pw"));
-            Assert.Equal("The account is inactive", service.Error("signIn3?_accountId=402&_userId=7&_email=sign@x&_password=pw"));
-            Assert.Equal("Invalid username or password", service.Error("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=wrong"));
-            Assert.Equal("Invalid username or password", service.Error("signIn3?_accountId=401&_userId=7&_email=nobody@x&_password=pw"));
-            Assert.Equal("The username is black listed", service.Error("signIn3?_accountId=401&_userId=7&_email=sign-black@x&_password=pw"));
+            Assert.Equal("Invalid session account id", service.Error("signIn3", new { _accountId = 499, _userId = 7, _email = "sign@x", _password = "pw" }));
+            Assert.Equal("The account is inactive", service.Error("signIn3", new { _accountId = 402, _userId = 7, _email = "sign@x", _password = "pw" }));
+            Assert.Equal("Invalid username or password", service.Error("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "wrong" }));
+            Assert.Equal("Invalid username or password", service.Error("signIn3", new { _accountId = 401, _userId = 7, _email = "nobody@x", _password = "pw" }));
+            Assert.Equal("The username is black listed", service.Error("signIn3", new { _accountId = 401, _userId = 7, _email = "sign-black@x", _password = "pw" }));
         }
 
         [Fact]
         public void SignIn3AnswersTheMaintenanceMessageInMaintenanceMode()
         {
-            const string signIn = "signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw";
+            var signIn = new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" };
             try
             {
-                service.Setting("Maintenance_Mode", "on", () => service.Call(signIn).Status == 500);
-                Assert.Equal("The service is in maintenance mode, try again later", service.Error(signIn));
+                service.Setting("Maintenance_Mode", "on", () => service.Call("signIn3", signIn).Status == 500);
+                Assert.Equal("The service is in maintenance mode, try again later", service.Error("signIn3", signIn));
             }
             finally
             {
-                service.Setting("Maintenance_Mode", "off", () => service.Call(signIn).Status == 200);
+                service.Setting("Maintenance_Mode", "off", () => service.Call("signIn3", signIn).Status == 200);
             }
         }
 
         [Fact]
         public void SignIn2IssuesTokensWithAccAndUsr()
         {
-            var jwt = service.Ok("signIn2?_accountId=401&_userId=9&_email=sign@x&_password=pw");
+            var jwt = service.Ok("signIn2", new { _accountId = 401, _userId = 9, _email = "sign@x", _password = "pw" });
 
             var claims = Claims((string)jwt["accessToken"]);
             Assert.Equal("401", (string)claims["acc"]);
@@ -89,19 +89,20 @@ namespace IdServer.Tests
         [Fact]
         public void SignIn4CarriesTheAskedClaimsAndLogsASignInWithAnAccountId()
         {
-            var jwt = service.Ok("signIn4?_email=sign@x&_password=pw&_claims=accountId,403,role,admin");
+            var jwt = service.Ok("signIn4", new { _email = "sign@x", _password = "pw", _claims = "accountId,403,role,admin" });
 
             var claims = Claims((string)jwt["accessToken"]);
             Assert.Equal("403", (string)claims["accountId"]);
             Assert.Equal("admin", (string)claims["role"]);
             Assert.Equal("sign@x|2", service.Sql("SELECT userName, app FROM SignInLog WHERE accountId = 403;"));
-            Assert.Equal("Invalid username or password", service.Error("signIn4?_email=sign@x&_password=wrong&_claims=role,admin"));
+            Assert.Equal("Invalid username or password", service.Error("signIn4", new { _email = "sign@x", _password = "wrong", _claims = "role,admin" }));
+            Assert.Equal("The password must be sent in a POST body, not in the URL", service.Error("signIn4?_email=sign@x&_password=pw&_claims=role,admin"));
         }
 
         [Fact]
         public void NewAtRenewsTheTokensAndBlacklistsTheOldRefreshToken()
         {
-            var jwt = service.Ok("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw");
+            var jwt = service.Ok("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" });
             var old = new { refreshToken = (string)jwt["refreshToken"] };
 
             var renewed = service.Ok("newAT", old);
@@ -115,7 +116,7 @@ namespace IdServer.Tests
         [Fact]
         public void LogoutBlacklistsTheRefreshToken()
         {
-            var jwt = service.Ok("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw");
+            var jwt = service.Ok("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" });
             var token = new { refreshToken = (string)jwt["refreshToken"] };
 
             Assert.Equal(500, service.Call("logout", token, authorization: "Bearer not-a-token").Status);
@@ -127,7 +128,7 @@ namespace IdServer.Tests
         [Fact]
         public void CheckAnswersAnErrorWhereTheUsernameIsInUse()
         {
-            string bearer = "Bearer " + service.Ok("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw")["accessToken"];
+            string bearer = "Bearer " + service.Ok("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" })["accessToken"];
 
             Assert.Equal("The username is in use", service.Error("check?_email=sign@x", authorization: bearer));
             Assert.Equal(JTokenType.Null, service.Ok("check?_email=free@x", authorization: bearer).Type);
@@ -137,11 +138,11 @@ namespace IdServer.Tests
         [Fact]
         public void FullCheckAnswersAnErrorOnAWrongPassword()
         {
-            string bearer = "Bearer " + service.Ok("signIn3?_accountId=401&_userId=7&_email=sign@x&_password=pw")["accessToken"];
+            string bearer = "Bearer " + service.Ok("signIn3", new { _accountId = 401, _userId = 7, _email = "sign@x", _password = "pw" })["accessToken"];
 
-            Assert.Equal(JTokenType.Null, service.Ok("fullCheck?_email=sign@x&_password=pw", authorization: bearer).Type);
-            Assert.Equal("Invalid username or password", service.Error("fullCheck?_email=sign@x&_password=wrong", authorization: bearer));
-            Assert.Equal(500, service.Call("fullCheck?_email=sign@x&_password=pw", authorization: "").Status);
+            Assert.Equal(JTokenType.Null, service.Ok("fullCheck", new { _email = "sign@x", _password = "pw" }, authorization: bearer).Type);
+            Assert.Equal("Invalid username or password", service.Error("fullCheck", new { _email = "sign@x", _password = "wrong" }, authorization: bearer));
+            Assert.Equal(500, service.Call("fullCheck", new { _email = "sign@x", _password = "pw" }, authorization: "").Status);
         }
     }
 }
