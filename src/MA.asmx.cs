@@ -222,7 +222,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
+                HttpManager.requirePost();
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn4(
                     _email,
@@ -249,7 +249,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
+                HttpManager.requirePost();
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn3(
                     _accountId,
@@ -277,7 +277,7 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
+                HttpManager.requirePost();
                 var ctrl = WebManager.createController<IdentifierCtrl>(headers);
                 JWTMiddleWare.JWT result = ctrl.signIn2(
                     _accountId,
@@ -325,7 +325,7 @@ namespace IdServer
             try
             {
                 headers = new WebHeaders();
-                if (HttpContext.Current.Request.HttpMethod != "POST") { throw new InvalidOperationException("The password must be sent in a POST body, not in the URL"); }
+                HttpManager.requirePost();
                 if (WebManager.extractSessionInfo(headers))
                 {
                     var ctrl = WebManager.createController<IdentifierCtrl>(headers);

@@ -50,6 +50,15 @@ namespace ApplicationManager
             return new WebHeaders();
         }
 
+        // a method that takes a password reads it from a POST body only, never from the URL
+        public static void requirePost()
+        {
+            if (HttpContext.Current.Request.HttpMethod != "POST")
+            {
+                throw new InvalidOperationException("The password must be sent in a POST body, not in the URL");
+            }
+        }
+
         public static void returnObject(object _object)
         {
             write(200, _object);
