@@ -16,8 +16,8 @@ namespace IdServer
         public void logout(string _refreshToken)
         {
             Token token = model.get(_refreshToken);
-            ErrorCtrl.assert(sessionInfo, token != null, 307);
-            ErrorCtrl.assert(sessionInfo, !token.bl, 308);
+            ErrorCtrl.assert(sessionInfo, token != null, (int)ErrorId.UNKNOWN_TOKEN);
+            ErrorCtrl.assert(sessionInfo, !token.bl, (int)ErrorId.BLACK_LISTED_TOKEN);
 
             token.bl = true;
             model.set(token);
@@ -25,16 +25,16 @@ namespace IdServer
 
         public void renew(JWT _current)
         {
-            ErrorCtrl.assert(sessionInfo, _current != null, 307);
+            ErrorCtrl.assert(sessionInfo, _current != null, (int)ErrorId.UNKNOWN_TOKEN);
             TokenMgr tokenMgr = new TokenMgr();
             Token token = tokenMgr.get(_current.refreshToken);
             if (token == null)
             {
-                throw new Exception(ErrorCtrl.errorMsg(sessionInfo, 307));
+                throw new Exception(ErrorCtrl.errorMsg(sessionInfo, (int)ErrorId.UNKNOWN_TOKEN));
             }
             if (token.bl)
             {
-                throw new Exception(ErrorCtrl.errorMsg(sessionInfo, 308));
+                throw new Exception(ErrorCtrl.errorMsg(sessionInfo, (int)ErrorId.BLACK_LISTED_TOKEN));
             }
             token.bl = true;
             tokenMgr.set(token);

@@ -83,7 +83,7 @@ namespace IdServer.Ctrl
       if (accountIdString is not null)
       {
         var accountId = Convert.ToInt32(accountIdString);
-        var signIn = new SignInLog { accountId = accountId, userName = _email, signInDT = DateTime.Now, app = 2 };
+        var signIn = new SignInLog { accountId = accountId, userName = _email, signInDT = DateTime.Now, app = (short)App.MobileApp };
         SignInLogMgr signInLogMgr = new SignInLogMgr();
         signInLogMgr.set(signIn);
       }
@@ -130,7 +130,7 @@ namespace IdServer.Ctrl
       tokenModel.set(token);
 
       // save login
-      var signIn = new SignInLog { accountId = _accountId, userName = _email, signInDT = DateTime.Now, app = 1 };
+      var signIn = new SignInLog { accountId = _accountId, userName = _email, signInDT = DateTime.Now, app = (short)App.WebApp };
       SignInLogMgr signInLogMgr = new SignInLogMgr();
       signInLogMgr.set(signIn);
 
