@@ -6,7 +6,7 @@ namespace IdServer.Ctrl
     {
     }
 
-    protected override string @set(ChangePW _object)
+    protected override string set(ChangePW _object)
     {
       var identifierMgr = new IdentifierMgr();
 

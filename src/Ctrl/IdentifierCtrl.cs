@@ -17,9 +17,9 @@ namespace IdServer.Ctrl
 
     public string set2(Identifier _object) { return model.set(_object); }
 
-    protected override string @set(Identifier _object)
+    protected override string set(Identifier _object)
     {
-      var identifier = ((IdentifierMgr)model).get(_object.username);
+      var identifier = model.get(_object.username);
 
       if (identifier is null)
       {
@@ -40,25 +40,24 @@ namespace IdServer.Ctrl
 
     public Identifier get(string _userName)
     {
-      var identifier = ((IdentifierMgr)model).get(_userName);
-      return identifier;
+      return model.get(_userName);
     }
 
     public void check(string _email)
     {
-      var identifier = ((IdentifierMgr)model).get(_email);
+      var identifier = model.get(_email);
       if (identifier != null) { throw new System.Exception(ErrorCtrl.errorMsg(sessionInfo, (int)ErrorId.USERNAME_IN_USE)); }
     }
     
     public void fullCheck(string _email, string _password)
     {
-      Identifier identifier = ((IdentifierMgr)model).get(_email);
+      Identifier identifier = model.get(_email);
       ErrorCtrl.assert(sessionInfo, (identifier != null && identifier.password == _password), (int)ErrorId.INVALID_USERNAME_OR_PASSWORD);
     }
 
     public JWT signIn4(string _email, string _password, string _claims)
     {
-      Identifier identifier = ((IdentifierMgr)model).get(_email);
+      Identifier identifier = model.get(_email);
       ErrorCtrl.assert(sessionInfo, (identifier != null && identifier.password == _password), (int)ErrorId.INVALID_USERNAME_OR_PASSWORD);
 
       var jwtView = new JWTView();
@@ -101,7 +100,7 @@ namespace IdServer.Ctrl
       ErrorCtrl.assert(sessionInfo, ConfigurationManager.AppSettings["Maintenance_Mode"] != "on", (int)ErrorId.MAINTENANCE_MODE);
 
       // verify username and password
-      Identifier identifier = ((IdentifierMgr)model).get(_email);
+      Identifier identifier = model.get(_email);
       ErrorCtrl.assert(sessionInfo, (identifier != null && identifier.password == _password), (int)ErrorId.INVALID_USERNAME_OR_PASSWORD);
       ErrorCtrl.assert(sessionInfo, identifier.blackListed != true, (int)ErrorId.USERNAME_BLACK_LISTED);
 
@@ -147,7 +146,7 @@ namespace IdServer.Ctrl
       ErrorCtrl.assert(sessionInfo, (account != null), (int)ErrorId.INVALID_SESSION_ACCOUNT_ID);
 
       // verify username and password
-      Identifier identifier = ((IdentifierMgr)model).get(_email);
+      Identifier identifier = model.get(_email);
       ErrorCtrl.assert(sessionInfo, (identifier != null && identifier.password == _password), (int)ErrorId.INVALID_USERNAME_OR_PASSWORD);
 
       // if true, return JWT, else return exception
