@@ -18,18 +18,18 @@ public static class ErrorCtrl
         }
     }
 
-    public static string format(string _errorName, string[] _replacements)
+    public static string format(string _errorMsg, string[] _replacements)
     {
         if (_replacements != null)
         {
             for (int n = 0; n < _replacements.Count(); n++)
             {
-                string _a = string.Format("%s{0}", n);
-                _errorName = _errorName.Replace(_a, _replacements[n]);
+                string placeholder = string.Format("%s{0}", n);
+                _errorMsg = _errorMsg.Replace(placeholder, _replacements[n]);
             }
         }
 
-        return _errorName;
+        return _errorMsg;
     }
 
     public static string errorMsg(SessionInfo _sessionInfo, int _errorId, string[] _replacements=null)

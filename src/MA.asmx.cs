@@ -44,8 +44,8 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var adminCtrl = new AccountCtrl.DatabaseCtrl();
-                List<Database> result = adminCtrl.dbList();
+                var ctrl = new AccountCtrl.DatabaseCtrl();
+                List<Database> result = ctrl.dbList();
                 HttpManager.returnList(result.ToList<object>(), result.Count());
             }
             catch (Exception ex)
@@ -519,9 +519,9 @@ namespace IdServer
                 headers = new WebHeaders();
                 if (WebManager.extractSessionInfo(headers))
                 {
-                    var ctrl2 = WebManager.createController<TokenCtrl>(headers);
+                    var ctrl = WebManager.createController<TokenCtrl>(headers);
                     var refreshToken = WebManager.deserialize<JWTMiddleWare.JWT>().refreshToken;
-                    ctrl2.logout(refreshToken);
+                    ctrl.logout(refreshToken);
                     HttpManager.returnGet(null);
                 }
                 HttpManager.returnGet(1);
@@ -539,10 +539,10 @@ namespace IdServer
             try
             {
                 headers = HttpManager.basicAuth();
-                var ctrl2 = WebManager.createController<TokenCtrl>(headers);
-                var refreshToken = WebManager.deserialize<JWTMiddleWare.JWT>();
-                ctrl2.renew(refreshToken);
-                HttpManager.returnGet(refreshToken);
+                var ctrl = WebManager.createController<TokenCtrl>(headers);
+                var jwt = WebManager.deserialize<JWTMiddleWare.JWT>();
+                ctrl.renew(jwt);
+                HttpManager.returnGet(jwt);
             }
             catch (Exception ex)
             {

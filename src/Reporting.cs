@@ -45,8 +45,8 @@ namespace IdServer
         public List<object> qry(Filter _filter)
         {
             setFilter(_filter);
-            SignInLogMgr signinLogMgr = new SignInLogMgr();
-            List<SignInLog> signInLogs = signinLogMgr.qry(filter);
+            SignInLogMgr signInLogMgr = new SignInLogMgr();
+            List<SignInLog> signInLogs = signInLogMgr.qry(filter);
             AccountMgr accountMgr = new AccountMgr();
             List<Account> accounts = accountMgr.qry();
             List<SignInUserSummary> summaries = new List<SignInUserSummary>();
@@ -98,26 +98,26 @@ namespace IdServer
 
         public List<object> qry(Filter _filter)
         {
-            SignInUserSummaryCtrl signinSummaryCtrl = new SignInUserSummaryCtrl();
-            List<object> signInLogSummaries = signinSummaryCtrl.qry(_filter);
+            SignInUserSummaryCtrl userSummaryCtrl = new SignInUserSummaryCtrl();
+            List<object> userSummaries = userSummaryCtrl.qry(_filter);
             List<SignInAccountSummary> summaries = new List<SignInAccountSummary>();
-            foreach (SignInUserSummary log in signInLogSummaries)
+            foreach (SignInUserSummary userSummary in userSummaries)
             {
-                SignInAccountSummary summary = summaries.FirstOrDefault(x => x.accountId == log.accountId);
+                SignInAccountSummary summary = summaries.FirstOrDefault(x => x.accountId == userSummary.accountId);
 
                 if (summary == null)
                 {
                     summary = new SignInAccountSummary()
                     {
-                        accountId = log.accountId,
-                        accountName = log.accountName,
-                        count = log.count
+                        accountId = userSummary.accountId,
+                        accountName = userSummary.accountName,
+                        count = userSummary.count
                     };
                     summaries.Add(summary);
                 }
                 else
                 {
-                    summary.count += log.count;
+                    summary.count += userSummary.count;
                 }
             }
             DataStructure.Sort.quickSort<SignInAccountSummary>(summaries, DataStructure.Compare.greater, countCompare);

@@ -24,14 +24,14 @@ namespace IdServer
 
         public SecretKey get(string _username)
         {
-            SecretKeyMgr secretKeyMrg = new SecretKeyMgr();
-            return secretKeyMrg.get(_username);
+            SecretKeyMgr secretKeyMgr = new SecretKeyMgr();
+            return secretKeyMgr.get(_username);
         }
 
         public void generateSecretKey(string _username)
         {
-            SecretKeyMgr secretKeyMrg = new SecretKeyMgr();
-            SecretKey secret = secretKeyMrg.get(_username);
+            SecretKeyMgr secretKeyMgr = new SecretKeyMgr();
+            SecretKey secret = secretKeyMgr.get(_username);
 
             if (secret == null)
             {
@@ -40,7 +40,7 @@ namespace IdServer
                     username = _username,
                     secretKey = generateOtpSecret()
                 };
-                secretKeyMrg.set(secret);
+                secretKeyMgr.set(secret);
             }
         }
     }

@@ -19,7 +19,7 @@ namespace IdServer
             int bitBuffer = data[0];
             int bitsLeft = 8;
             int nextByte = 1;
-            int result_idx = 0;
+            int resultIndex = 0;
             while (bitsLeft > 0 || nextByte < data.Length)
             {
                 if (bitsLeft < 5)
@@ -39,10 +39,10 @@ namespace IdServer
                 }
                 index = (byte)((bitBuffer >> (bitsLeft - 5)) & 0x1F);
                 bitsLeft -= 5;
-                result[result_idx++] = Base32Chars[index];
+                result[resultIndex++] = Base32Chars[index];
             }
-            while (result_idx < outputLength)
-                result[result_idx++] = '=';
+            while (resultIndex < outputLength)
+                result[resultIndex++] = '=';
             return new string(result);
         }
 

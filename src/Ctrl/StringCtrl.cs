@@ -12,12 +12,12 @@ namespace IdServer.Ctrl
 
     public static string stringValue(SessionInfo _sessionInfo, int _stringId)
     {
-      var xmlDir = ConfigurationManager.AppSettings["xml-folder"] + "\\" + ConfigurationManager.AppSettings["strings-xml-file"];
-      var strings = XMLStore.xmlToList(xmlDir, _sessionInfo.languageId);
+      var xmlPath = ConfigurationManager.AppSettings["xml-folder"] + "\\" + ConfigurationManager.AppSettings["strings-xml-file"];
+      var strings = XMLStore.xmlToList(xmlPath, _sessionInfo.languageId);
       var str = strings.FirstOrDefault(x => x.key == _stringId);
       if (str.value == null)
       {
-        str = XMLStore.xmlToList(xmlDir, WebHeaders.DEFAULT_LANGUAGE_ID).FirstOrDefault(x => x.key == _stringId);
+        str = XMLStore.xmlToList(xmlPath, WebHeaders.DEFAULT_LANGUAGE_ID).FirstOrDefault(x => x.key == _stringId);
       }
       return str.value;
     }
