@@ -1,11 +1,6 @@
 using ApplicationManager;
 using IdServer;
 using IdServer.Model;
-using System.Net.Mail;
-using System.Runtime.Remoting;
-using System.Security.Cryptography.X509Certificates;
-using System.Web.Routing;
-using System.Web.UI;
 
 namespace IdServer
 {
